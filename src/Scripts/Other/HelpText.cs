@@ -20,7 +20,7 @@ public class HelpText : MonoBehaviour
 			msg.color = left ? PlayerColor.Player1Sprite : PlayerColor.Player2Sprite;
 	}
 
-	public void SetText( string message, bool messageLeft )
+	public void SetText( string message, bool messageLeft = true )
 	{
 		left = messageLeft;
 		msg.text = message;

@@ -1456,7 +1456,7 @@ public class Board : MonoBehaviour
                 score               += target2.AttackValue;
             if (pl.King)
                 score /= 2;
-            moves.Add(new AIMove(pl, valid[v], new Vector2Int(x, y), pl.Magic.Length > 0 ? ArenaPlayer.MAGIC.Move : ArenaPlayer.MAGIC.Cancel, null, score));
+            moves.Add(new AIMove(pl, valid[v], new Vector2Int(x, y), pl.Magic.Length > 0 ? ArenaPlayer.MAGIC.Move : ArenaPlayer.MAGIC.Null, null, score));
         }
         for (int m = 0; m < pl.Magic.Length; ++m)
         {

@@ -1,0 +1,6 @@
+public interface ButtonPressable
+{
+    void ButtonPress();
+
+    bool Select(bool b);
+}

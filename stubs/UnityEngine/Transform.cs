@@ -1,0 +1,81 @@
+// Stand-in for the Unity engine (not Unity's code): Transform, with world values through the parent chain.
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Transform : Component, IEnumerable
+    {
+        private Vector3 lp = Vector3.zero;
+        private Quaternion lr = Quaternion.identity;
+        private Vector3 ls = Vector3.one;
+        private Transform parentValue;
+        internal readonly List<Transform> children = new List<Transform>();
+
+        public Vector3 localPosition { get { return lp; } set { lp = value; } }
+        public Quaternion localRotation { get { return lr; } set { lr = value; } }
+        public Vector3 localScale { get { return ls; } set { ls = value; } }
+
+        public Vector3 position
+        {
+            get { return parentValue == null ? lp : parentValue.rotation * Vector3.Scale(parentValue.lossyScale, lp) + parentValue.position; }
+            set
+            {
+                lp = parentValue == null ? value
+                    : Divide(Quaternion.Inverse(parentValue.rotation) * (value - parentValue.position), parentValue.lossyScale);
+            }
+        }
+        public Quaternion rotation
+        {
+            get { return parentValue == null ? lr : parentValue.rotation * lr; }
+            set { lr = parentValue == null ? value : Quaternion.Inverse(parentValue.rotation) * value; }
+        }
+        public Vector3 lossyScale { get { return parentValue == null ? ls : Vector3.Scale(parentValue.lossyScale, ls); } }
+        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
+        public Vector3 localEulerAngles { get { return lr.eulerAngles; } set { lr = Quaternion.Euler(value); } }
+        public Vector3 forward { get { return rotation * Vector3.forward; } }
+        public Vector3 up { get { return rotation * Vector3.up; } }
+        public Vector3 right { get { return rotation * Vector3.right; } }
+
+        // Setting the parent keeps the world position, rotation and scale.
+        public Transform parent { get { return parentValue; } set { SetParent(value, true); } }
+        public int childCount { get { return children.Count; } }
+        public Transform GetChild(int index) { return children[index]; }
+        public Transform root { get { return parentValue == null ? this : parentValue.root; } }
+        public IEnumerator GetEnumerator() { return new List<Transform>(children).GetEnumerator(); }
+
+        public void SetParent(Transform p) { SetParent(p, true); }
+        public void SetParent(Transform p, bool worldPositionStays)
+        {
+            if (ReferenceEquals(p, parentValue)) return;
+            for (var a = p; a != null; a = a.parentValue)
+                if (ReferenceEquals(a, this)) { Debug.LogError("Cannot make a transform a child of itself."); return; }
+            var wp = position; var wr = rotation; var ws = lossyScale;
+            Host.ChangeActivity(gameObject, () =>
+            {
+                Attach(p);
+                if (!worldPositionStays) return;
+                position = wp;
+                rotation = wr;
+                ls = p == null ? ws : Divide(ws, p.lossyScale);
+            });
+        }
+
+        // Re-links the hierarchy without any lifecycle or world-value work.
+        internal void Attach(Transform p)
+        {
+            if (parentValue != null) parentValue.children.Remove(this);
+            parentValue = p;
+            if (p != null) p.children.Add(this);
+        }
+
+        private static Vector3 Divide(Vector3 v, Vector3 s)
+        {
+            return new Vector3(s.x == 0 ? 0 : v.x / s.x, s.y == 0 ? 0 : v.y / s.y, s.z == 0 ? 0 : v.z / s.z);
+        }
+
+        public void Translate(Vector3 translation) { position += rotation * translation; }
+        public void Rotate(Vector3 eulers) { lr = lr * Quaternion.Euler(eulers); }
+        public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
+    }
+}
