@@ -9,8 +9,6 @@ namespace UnityEngine
     public static class Application
     {
         public static string persistentDataPath { get { return Host.DataPath; } }
-        public static bool isEditor { get { return false; } }
-        public static int targetFrameRate = -1;
         public static void Quit() { Host.QuitRequested = true; }
     }
 
@@ -21,14 +19,11 @@ namespace UnityEngine
 
         public static float timeScale = 1f;
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
-        public static float time { get { return (float)timeD; } }
         public static float timeSinceLevelLoad { get { return (float)sinceLoad; } internal set { sinceLoad = value; } }
         public static int frameCount { get; private set; }
 
         internal static void Advance(float step)
         {
-            unscaledDeltaTime = step;
             deltaTime = step * timeScale;
             timeD += deltaTime;
             sinceLoad += deltaTime;
@@ -39,7 +34,7 @@ namespace UnityEngine
         {
             timeD = sinceLoad = 0;
             timeScale = 1f;
-            deltaTime = unscaledDeltaTime = 0;
+            deltaTime = 0;
             frameCount = 0;
         }
     }
@@ -50,10 +45,8 @@ namespace UnityEngine
         private static readonly HashSet<string> opened = new HashSet<string>();
 
         public static void Log(object message) { Write(Text(message)); }
-        public static void LogWarning(object message) { Write("Warning: " + Text(message)); }
         public static void LogError(object message) { Write("Error: " + Text(message)); }
         public static void LogException(Exception exception) { Write(exception.ToString()); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
 
         private static string Text(object message) { return message == null ? "Null" : message.ToString(); }
 
@@ -75,48 +68,34 @@ namespace UnityEngine
         public static bool visible = true;
     }
 
-    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
+    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, Windowed = 3 }
 
     public struct Resolution
     {
         public int width;
         public int height;
-        public int refreshRate;
-        public override string ToString() { return width + " x " + height + " @ " + refreshRate + "Hz"; }
     }
 
     public static class Screen
     {
-        public static int width { get; private set; } = 1920;
-        public static int height { get; private set; } = 1080;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
-        public static bool fullScreen
-        {
-            get { return fullScreenMode != FullScreenMode.Windowed; }
-            set { fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; }
-        }
         public static Resolution[] resolutions
         {
             get
             {
                 return new[]
                 {
-                    new Resolution { width = 1280, height = 720, refreshRate = 60 },
-                    new Resolution { width = 1920, height = 1080, refreshRate = 60 },
-                    new Resolution { width = 2560, height = 1440, refreshRate = 60 },
+                    new Resolution { width = 1280, height = 720 },
+                    new Resolution { width = 1920, height = 1080 },
+                    new Resolution { width = 2560, height = 1440 },
                 };
             }
         }
-        public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
 
         public static void SetResolution(int w, int h, FullScreenMode mode)
         {
-            width = w; height = h; fullScreenMode = mode;
+            fullScreenMode = mode;
             Debug.Log("Screen: " + w + " x " + h + " " + mode);
-        }
-        public static void SetResolution(int w, int h, bool full)
-        {
-            SetResolution(w, h, full ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
         }
     }
 
@@ -136,12 +115,10 @@ namespace UnityEngine
     public static class JsonUtility
     {
         private static readonly JsonSerializerOptions Options = new JsonSerializerOptions { IncludeFields = true };
-        private static readonly JsonSerializerOptions Pretty = new JsonSerializerOptions { IncludeFields = true, WriteIndented = true };
 
-        public static string ToJson(object obj) { return ToJson(obj, false); }
-        public static string ToJson(object obj, bool prettyPrint)
+        public static string ToJson(object obj)
         {
-            return obj == null ? "" : JsonSerializer.Serialize(obj, obj.GetType(), prettyPrint ? Pretty : Options);
+            return obj == null ? "" : JsonSerializer.Serialize(obj, obj.GetType(), Options);
         }
 
         public static T FromJson<T>(string json)

@@ -16,7 +16,6 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) { return held.Contains((int)key); }
         public static bool GetKeyDown(KeyCode key) { return down.Contains((int)key); }
         public static bool GetKeyUp(KeyCode key) { return up.Contains((int)key); }
-        public static bool anyKey { get { return held.Count > 0; } }
         public static bool anyKeyDown { get { return down.Count > 0; } }
 
         // "PAD n AXIS i" (n 0 or 1, i 0-11), a trailing " INV" inverts it.
@@ -29,7 +28,6 @@ namespace UnityEngine
                 throw new ArgumentException("Input Axis " + axisName + " is not setup.");
             return inv ? -axes[pad, axis] : axes[pad, axis];
         }
-        public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
 
         // "PAD n BUTTON i" (n 0 or 1, i 0-19).
         public static bool GetButton(string buttonName) { return held.Contains(Button(buttonName)); }

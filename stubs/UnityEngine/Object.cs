@@ -13,7 +13,6 @@ namespace UnityEngine
     {
         public string fileName;
         public string menuName;
-        public int order;
     }
 
     public class Object
@@ -40,12 +39,8 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) { return !(a == b); }
         public static implicit operator bool(Object o) { return !IsNull(o); }
 
-        public static T Instantiate<T>(T original) where T : Object
-        { return (T)Cloner.Clone(original, null, false, false, Vector3.zero, Quaternion.identity); }
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         { return (T)Cloner.Clone(original, parent, true, false, Vector3.zero, Quaternion.identity); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        { return (T)Cloner.Clone(original, null, false, true, position, rotation); }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
         { return (T)Cloner.Clone(original, parent, parent != null, true, position, rotation); }
 
@@ -62,7 +57,6 @@ namespace UnityEngine
         internal bool activeSelfValue = true;
         private readonly Transform t;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name, params Type[] types)
         {
             this.name = name;
@@ -75,7 +69,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get { return t; } }
-        public GameObject gameObject { get { return this; } }
         public bool activeSelf { get { return activeSelfValue; } }
         public bool activeInHierarchy
         {
@@ -150,7 +143,6 @@ namespace UnityEngine
         public GameObject gameObject { get { return go; } }
         public Transform transform { get { return go.transform; } }
         public T GetComponent<T>() { return go.GetComponent<T>(); }
-        public T[] GetComponents<T>() { return go.GetComponents<T>(); }
         public T GetComponentInChildren<T>(bool includeInactive = true) { return go.GetComponentInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = true) { return go.GetComponentsInChildren<T>(); }
         public T GetComponentInParent<T>() { return go.GetComponentInParent<T>(); }
@@ -185,18 +177,16 @@ namespace UnityEngine
             return Host.StartCoroutine(this, routine);
         }
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
-        public void StopCoroutine(IEnumerator routine) { Host.StopCoroutines(this, routine); }
-        public void StopAllCoroutines() { Host.StopCoroutines(this, null); }
+        public void StopAllCoroutines() { Host.StopCoroutines(this); }
 
         public static void print(object message) { Debug.Log(message); }
     }
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
-        public static ScriptableObject CreateInstance(Type type)
+        public static T CreateInstance<T>() where T : ScriptableObject
         {
-            var so = (ScriptableObject)Activator.CreateInstance(type);
+            var so = (T)Activator.CreateInstance(typeof(T));
             so.name = "";
             return so;
         }

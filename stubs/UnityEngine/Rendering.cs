@@ -6,11 +6,6 @@ namespace UnityEngine
 {
     public class Camera : Behaviour
     {
-        public Color backgroundColor = Color.black;
-        public bool orthographic;
-        public float orthographicSize = 5f;
-        public float fieldOfView = 60f;
-
         // The first active, enabled camera.
         public static Camera main
         {
@@ -22,13 +17,7 @@ namespace UnityEngine
         }
     }
 
-    public class Renderer : Component
-    {
-        public bool enabled = true;
-        public Material material;
-    }
-
-    public class LineRenderer : Renderer
+    public class LineRenderer : Component
     {
         private Vector3[] positions = { Vector3.zero, Vector3.forward };
         public Color startColor = Color.white;
@@ -37,7 +26,6 @@ namespace UnityEngine
         public float endWidth = 1f;
         public float widthMultiplier = 1f;
         public bool loop;
-        public bool useWorldSpace = true;
 
         public int positionCount
         {
@@ -66,7 +54,6 @@ namespace UnityEngine
         public bool isPlaying { get { return playing && Time.timeD - startedAt < duration - 1e-6; } }
         public void Play(bool withChildren = true) { playing = true; startedAt = Time.timeD; }
         public void Stop(bool withChildren = true) { playing = false; }
-        public void Clear(bool withChildren = true) { }
         internal override void EngineAwake() { if (playOnAwake) Play(); }
 
         public MainModule main { get { return new MainModule(this); } }
@@ -81,13 +68,11 @@ namespace UnityEngine
                 get { return system.startColorValue; }
                 set { system.startColorValue = value; }
             }
-            public float duration { get { return system.duration; } }
         }
 
         public struct MinMaxGradient
         {
-            public Color color;
-            public MinMaxGradient(Color color) { this.color = color; }
+            public MinMaxGradient(Color color) { }
             public static implicit operator MinMaxGradient(Color color) { return new MinMaxGradient(color); }
         }
     }
@@ -102,32 +87,23 @@ namespace UnityEngine
     {
         private readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         public Shader shader;
-        public Color color = Color.white;
 
         public Material(Shader shader) { this.shader = shader; name = shader != null ? shader.name : ""; }
-        public Material(Material source) : this(source.shader) { foreach (var p in source.floats) floats[p.Key] = p.Value; color = source.color; }
 
         public void SetFloat(string property, float value) { floats[property] = value; }
         public float GetFloat(string property) { return floats.TryGetValue(property, out var v) ? v : 0f; }
-        public bool HasProperty(string property) { return floats.ContainsKey(property); }
     }
 
-    public class Texture : Object
-    {
-        public int width { get; protected set; }
-        public int height { get; protected set; }
-    }
+    public class Texture : Object { }
 
     public class RenderTexture : Texture
     {
-        internal static readonly RenderTexture Source = new RenderTexture(1280, 720, 24);
-        internal static readonly RenderTexture Destination = new RenderTexture(1280, 720, 24);
-        public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
+        internal static readonly RenderTexture Source = new RenderTexture();
+        internal static readonly RenderTexture Destination = new RenderTexture();
     }
 
     public static class Graphics
     {
-        public static void Blit(Texture source, RenderTexture dest) { }
         public static void Blit(Texture source, RenderTexture dest, Material mat) { }
     }
 }

@@ -3,18 +3,14 @@ namespace UnityEngine.SceneManagement
 {
     public struct Scene
     {
-        public string name { get; internal set; }
         public int buildIndex { get; internal set; }
-        public bool IsValid() { return buildIndex >= 0; }
     }
 
     public static class SceneManager
     {
-        public static int sceneCountInBuildSettings { get { return Host.SceneCount; } }
-
         public static Scene GetActiveScene()
         {
-            return new Scene { name = Host.ActiveScene ?? "", buildIndex = Host.ActiveSceneIndex };
+            return new Scene { buildIndex = Host.ActiveSceneIndex };
         }
 
         // Loads at the start of the next frame.
@@ -24,12 +20,6 @@ namespace UnityEngine.SceneManagement
         {
             var op = new AsyncOperation();
             Request(Host.SceneIndex(sceneName), sceneName, op);
-            return op;
-        }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex)
-        {
-            var op = new AsyncOperation();
-            Request(sceneBuildIndex, "#" + sceneBuildIndex, op);
             return op;
         }
 

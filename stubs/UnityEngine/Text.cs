@@ -17,10 +17,8 @@ namespace UnityEngine.UI
     {
         public string text = "";
         public Color color = Color.white;
-        public int fontSize = 14;
         [NonSerialized] private string lastShown;
 
-        public void SetText(string value) { text = value; }
         string IScreenText.ScreenText { get { return text; } }
         string IScreenText.LastShown { get { return lastShown; } set { lastShown = value; } }
     }
@@ -34,7 +32,6 @@ namespace TMPro
     {
         public string text = "";
         public Color color = Color.white;
-        public float fontSize = 36f;
         [NonSerialized] private string lastShown;
 
         public void SetText(string value) { text = value; }
@@ -43,5 +40,4 @@ namespace TMPro
     }
 
     public class TextMeshPro : TMP_Text { }
-    public class TextMeshProUGUI : TMP_Text { }
 }

@@ -31,35 +31,30 @@ namespace UnityEngine
             set { lr = parentValue == null ? value : Quaternion.Inverse(parentValue.rotation) * value; }
         }
         public Vector3 lossyScale { get { return parentValue == null ? ls : Vector3.Scale(parentValue.lossyScale, ls); } }
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
         public Vector3 localEulerAngles { get { return lr.eulerAngles; } set { lr = Quaternion.Euler(value); } }
-        public Vector3 forward { get { return rotation * Vector3.forward; } }
-        public Vector3 up { get { return rotation * Vector3.up; } }
-        public Vector3 right { get { return rotation * Vector3.right; } }
 
         // Setting the parent keeps the world position, rotation and scale.
-        public Transform parent { get { return parentValue; } set { SetParent(value, true); } }
-        public int childCount { get { return children.Count; } }
-        public Transform GetChild(int index) { return children[index]; }
+        public Transform parent
+        {
+            get { return parentValue; }
+            set
+            {
+                var p = value;
+                if (ReferenceEquals(p, parentValue)) return;
+                for (var a = p; a != null; a = a.parentValue)
+                    if (ReferenceEquals(a, this)) { Debug.LogError("Cannot make a transform a child of itself."); return; }
+                var wp = position; var wr = rotation; var ws = lossyScale;
+                Host.ChangeActivity(gameObject, () =>
+                {
+                    Attach(p);
+                    position = wp;
+                    rotation = wr;
+                    ls = p == null ? ws : Divide(ws, p.lossyScale);
+                });
+            }
+        }
         public Transform root { get { return parentValue == null ? this : parentValue.root; } }
         public IEnumerator GetEnumerator() { return new List<Transform>(children).GetEnumerator(); }
-
-        public void SetParent(Transform p) { SetParent(p, true); }
-        public void SetParent(Transform p, bool worldPositionStays)
-        {
-            if (ReferenceEquals(p, parentValue)) return;
-            for (var a = p; a != null; a = a.parentValue)
-                if (ReferenceEquals(a, this)) { Debug.LogError("Cannot make a transform a child of itself."); return; }
-            var wp = position; var wr = rotation; var ws = lossyScale;
-            Host.ChangeActivity(gameObject, () =>
-            {
-                Attach(p);
-                if (!worldPositionStays) return;
-                position = wp;
-                rotation = wr;
-                ls = p == null ? ws : Divide(ws, p.lossyScale);
-            });
-        }
 
         // Re-links the hierarchy without any lifecycle or world-value work.
         internal void Attach(Transform p)
@@ -73,9 +68,5 @@ namespace UnityEngine
         {
             return new Vector3(s.x == 0 ? 0 : v.x / s.x, s.y == 0 ? 0 : v.y / s.y, s.z == 0 ? 0 : v.z / s.z);
         }
-
-        public void Translate(Vector3 translation) { position += rotation * translation; }
-        public void Rotate(Vector3 eulers) { lr = lr * Quaternion.Euler(eulers); }
-        public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
     }
 }

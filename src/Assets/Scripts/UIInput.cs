@@ -41,26 +41,13 @@ public class UIInput : MonoBehaviour
 
     private void Update()
     {
-        move(push(true, ref leftHeld));
-        move(push(false, ref rightHeld));
+        move(TileSelection.Push(TileSelection.Axis(ChessInput.Label.LEFT_Y, true), ref leftHeld));
+        move(TileSelection.Push(TileSelection.Axis(ChessInput.Label.LEFT_Y, false), ref rightHeld));
 
         bool left = TileSelection.ButtonUp(ChessInput.Label.BUTTON_0, true);
         bool right = TileSelection.ButtonUp(ChessInput.Label.BUTTON_0, false);
         if ((left || right) && selected >= 0 && isActive(list[selected]))
             list[selected].ButtonPress();
-    }
-
-    private int push(bool left, ref bool held)
-    {
-        float value = TileSelection.Axis(ChessInput.Label.LEFT_Y, left);
-        if (Mathf.Abs(value) < 0.5f)
-            held = false;
-        else if (Mathf.Abs(value) > 0.5f && !held)
-        {
-            held = true;
-            return value > 0 ? 1 : -1;
-        }
-        return 0;
     }
 
     private void move(int dir)

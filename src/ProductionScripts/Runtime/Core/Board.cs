@@ -694,7 +694,6 @@ public class Board : MonoBehaviour
                         if (x != pickUpX || y != pickUpY) // ... and we placed the piece on a new tile ...
                         {
                             timer = maxTimer; // ... then reset the timer ...
-                            activePiece.Moved(); // ... mark that first move has been used ...
                             awardXp(activePiece, movedXp);
                             if (activePiece.King && activePiece.castle) // ... and it's a castle move ...
                             {
@@ -713,6 +712,7 @@ public class Board : MonoBehaviour
                                     doLayout(true);
                                 }
                             }
+                            activePiece.Moved(); // ... mark that first move has been used ...
                             if (OnSFX != null)
                                 OnSFX(leftTurn ? AudioClipPlayer.SFX_ID.Left_Move : AudioClipPlayer.SFX_ID.Right_Move);
                             StartCoroutine(turnOver(0.5f, false, false));
@@ -1036,6 +1036,8 @@ public class Board : MonoBehaviour
     {
         if(magic == ArenaPlayer.MAGIC.Move)
         {
+            activeMagic             = ArenaPlayer.MAGIC.Move;
+            pieces[pickUpX, pickUpY] = null;
             if (OnSFX != null)
                 OnSFX.Invoke(leftTurn ? AudioClipPlayer.SFX_ID.Left_Move : AudioClipPlayer.SFX_ID.Right_Move);
             setPlayerUI(activePiece);

@@ -59,8 +59,8 @@ public class TileSelection : MonoBehaviour
             return;
 
         bool left = ActiveController == 1;
-        int dx = push(Axis(ChessInput.Label.LEFT_X, left), ref xHeld);
-        int dy = push(Axis(ChessInput.Label.LEFT_Y, left), ref yHeld);
+        int dx = Push(Axis(ChessInput.Label.LEFT_X, left), ref xHeld);
+        int dy = Push(Axis(ChessInput.Label.LEFT_Y, left), ref yHeld);
         if (dx != 0 || dy != 0)
         {
             int w = tiles.GetLength(0);
@@ -81,7 +81,7 @@ public class TileSelection : MonoBehaviour
         }
     }
 
-    private int push(float value, ref bool held)
+    internal static int Push(float value, ref bool held)
     {
         // one step per push: the value has to come back under half way before the next one
         if (Mathf.Abs(value) < 0.5f)
