@@ -338,7 +338,7 @@ public static class Scenes
     private static MainMenuButton Button(Transform parent, string label, MainMenu.MenuAction action, float x, float y, string scene = null)
     {
         var button = Obj(label, parent, x, y);
-        Text("Button", button.transform, label == "Button" ? "" : label, 0, 0);
+        Text("Button", button.transform, label, 0, 0);
         var box = Obj("Box", button.transform);
         Line(box, new Vector3(-1.5f, -0.4f), new Vector3(1.5f, -0.4f), new Vector3(1.5f, 0.4f), new Vector3(-1.5f, 0.4f)).loop = true;
         Add<LineDraw>(box);
