@@ -257,6 +257,23 @@ public class BoardTests
     }
 
     [Fact]
+    public void AIProposesBoostsOnlyForOtherPiecesThanTheBooster()
+    {
+        using (var game = Chess())
+        {
+            var boosts = new List<Board.AIMove>();
+            var squares = Squares();
+            for (var x = 0; x < 8; x++)
+                for (var y = 0; y < 8; y++)
+                    if (squares[x, y])
+                        boosts.AddRange(((List<Board.AIMove>)typeof(Board).GetMethod("getAIMoveMagic", BindingFlags.NonPublic | BindingFlags.Instance)
+                            .Invoke(Game.One<Board>(), new object[] { squares[x, y], x, y })).Where(m => m.magic == ArenaPlayer.MAGIC.Boost));
+            Assert.NotEmpty(boosts);
+            Assert.DoesNotContain(boosts, m => m.move == m.from);   // pressing its own square cancels, and the AI has no way back
+        }
+    }
+
+    [Fact]
     public void TwoAISidesTakeTurnsMovingByThemselves()
     {
         using (var game = Chess("S S"))

@@ -123,6 +123,20 @@ public class SceneTests
     }
 
     [Fact]
+    public void ArenaAIBringsAFighterWhileTheOtherSideBrowsesItsOwnKillCounter()
+    {
+        using (var game = new Game("MainMenu"))
+        {
+            UnityEngine.Random.InitState(1);   // the AI's first steps then leave its cursor on an empty slot
+            game.Type("S LeftControl", "S LeftControl");   // Arena, 1 Player: the AI is the right side
+            game.Type("wait 2 D" + string.Concat(Enumerable.Repeat(" wait 0.2 S", 15)));   // the left player browses meanwhile
+            Assert.True(Until(() => Under("Arena") == 1, 5));
+            Assert.False(Host.FindAll<ArenaPlayer>().Single(p => p.transform.root.name == "Arena").Left);
+            Assert.Equal(5, Under("Right kills"));
+        }
+    }
+
+    [Fact]
     public void ManualPromptRefusesAWrongWordAsksAgainAndTakesTheRightOne()
     {
         using (var game = new Game("ManualPrompt"))

@@ -74,10 +74,10 @@ public class ChessAI : MonoBehaviour
             yield return moveStick(Direction.Left, left);
             yield return moveStick(Direction.Down, left);
         }
-        while (currentReviveTarget == null)
+        while (currentReviveTarget == null || currentReviveTarget.Left != left)
         {
             yield return moveStick(Direction.Left, left);
-            if (currentReviveTarget == null)
+            if (currentReviveTarget == null || currentReviveTarget.Left != left)
             {
                 yield return moveStick(Direction.Down, left);
             }

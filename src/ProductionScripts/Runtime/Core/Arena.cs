@@ -70,8 +70,9 @@ public class Arena : MonoBehaviour
             a.StopFight();
         if (b)
             b.StopFight();
-        // long enough for ChessAI's duel coroutines to see the 0 HP and stop
-        yield return new WaitForSeconds(0.5f);
+        // longer than one pass of ChessAI.doBattle's loop (its turn of the stick, up to 2/7 s, then a wait of
+        // up to 0.33 s), so that its duel coroutines see the 0 HP and stop before the loser's HP is restored
+        yield return new WaitForSeconds(1f);
         arenaDuel = false;
         if (!a || !b)
             yield break;

@@ -1484,6 +1484,8 @@ public class Board : MonoBehaviour
                     valid           = getValidUpgrade(pl.Left, false);
                     for (int v = 0; v < valid.Count; ++v)
                     {
+                        if (valid[v] == new Vector2Int(x, y))
+                            continue;
                         moves.Add(new AIMove(pl, new Vector2Int(valid[v].x, valid[v].y), new Vector2Int(x, y), ArenaPlayer.MAGIC.Boost, null, pieces[valid[v].x, valid[v].y].BoostValue));
                     }
                     break;
