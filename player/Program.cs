@@ -31,16 +31,24 @@ public static class Program
         for (var i = 0; i < words.Length && !Host.QuitRequested; i++)
         {
             KeyCode key;
-            if (words[i] == "wait" && i + 1 < words.Length)
-                Host.Run(float.Parse(words[++i], CultureInfo.InvariantCulture));
-            else if (words[i] == "PAD" && i + 4 < words.Length && words[i + 2] == "AXIS")
+            float value;
+            int pad, index;
+            if (words[i] == "wait" && i + 1 < words.Length && float.TryParse(words[i + 1], CultureInfo.InvariantCulture, out value))
             {
-                Host.SetAxis(int.Parse(words[i + 1]), int.Parse(words[i + 3]), float.Parse(words[i + 4], CultureInfo.InvariantCulture));
+                Host.Run(value);
+                i++;
+            }
+            else if (words[i] == "PAD" && i + 4 < words.Length && words[i + 2] == "AXIS" && int.TryParse(words[i + 1], out pad)
+                && int.TryParse(words[i + 3], out index) && float.TryParse(words[i + 4], CultureInfo.InvariantCulture, out value)
+                && pad >= 0 && pad < 2 && index >= 0 && index < 12)
+            {
+                Host.SetAxis(pad, index, value);
                 i += 4;
             }
-            else if (words[i] == "PAD" && i + 3 < words.Length && words[i + 2] == "BUTTON")
+            else if (words[i] == "PAD" && i + 3 < words.Length && words[i + 2] == "BUTTON" && int.TryParse(words[i + 1], out pad)
+                && int.TryParse(words[i + 3], out index))
             {
-                Host.TapButton(int.Parse(words[i + 1]), int.Parse(words[i + 3]));
+                Host.TapButton(pad, index);
                 Host.Run(2 * Host.FrameStep);
                 i += 3;
             }

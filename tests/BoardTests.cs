@@ -283,4 +283,46 @@ public class BoardTests
             Assert.True(4 <= game.Log.Split('\n').Count(l => Regex.IsMatch(l, @"^-?\d+> \w+ \w+ \(")));
         }
     }
+    [Fact]
+    public void TimerRunningOutPassesTheTurnOnceAndLeavesTheBoardWorking()
+    {
+        using (var game = Chess())
+        {
+            var turns = new List<bool>();
+            Board.TurnHandler handler = (left, king) => turns.Add(left);
+            Board.OnTurn += handler;
+            Board.timed = true;
+            try
+            {
+                // a duel that outlasts the timer: the turn passes once, when it is over
+                var squares = Squares();
+                squares[2, 4] = squares[6, 4];
+                squares[6, 4] = null;
+                game.Type("D", "LeftControl", "D S", "LeftControl", "wait 21");
+                game.Type("PAD 0 AXIS 0 1 PAD 0 AXIS 3 1 wait 2", "PAD 0 AXIS 0 0 wait 3", "PAD 0 AXIS 3 0 wait 3");
+                Until(t => turns.Count > 0, 10);
+                Assert.Equal(new[] { false }, turns);
+
+                // the right king's Bless, used with less than a second left
+                game.Type("RightControl", "DownArrow DownArrow", "RightControl", "LeftArrow", "wait 14.5 RightControl", "wait 3");
+                Assert.Equal(new[] { false, true }, turns);
+
+                game.Type("LeftControl", "wait 21");   // the time runs out with the left king's menu open
+                game.Type("LeftArrow", "RightControl");
+                Assert.Equal("select a tile to move the Pawn", Help());
+
+                game.Type("RightArrow DownArrow", "RightControl", "DownArrow DownArrow DownArrow", "RightControl", "wait 21");   // and with the right queen's Curse chosen
+                Assert.Equal("", Lit());
+                game.Type("D W", "LeftControl");
+                Assert.Equal("select a tile to move the Pawn", Help());
+                Assert.Equal(new[] { false, true, false, true }, turns);
+                Assert.DoesNotContain("Exception", game.Log);
+            }
+            finally
+            {
+                Board.timed = false;
+                Board.OnTurn -= handler;
+            }
+        }
+    }
 }

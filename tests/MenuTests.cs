@@ -59,6 +59,7 @@ public class MenuTests
     {
         using (var game = new Game("MainMenu"))
         {
+            game.Type("wait x PAD 0 AXIS y 1 PAD 2 AXIS 0 1 PAD b BUTTON 0");   // reported as unknown words, the game goes on
             game.Type("S S LeftControl");
             Assert.True(Shown("Options menu"));
             Assert.False(Shown("Root menu"));

@@ -101,6 +101,7 @@ public class Board : MonoBehaviour
     private ArenaPlayer                 rightDead;
     private int                         turns = 0;
     private bool                        battled = false;
+    private bool                        turnResolving = false;
     private Dictionary<ArenaPlayer, int> xpBonus;
     private Dictionary<ArenaPlayer, int> hpBonus;
     private CameraShader                cameraShader;
@@ -772,6 +773,7 @@ public class Board : MonoBehaviour
 
     IEnumerator turnOver(float t = 0.5f, bool leftWin = false, bool rightWin = false)
     {
+        turnResolving = true;
         helpText.SetText("", leftTurn);
         tiles.ClearHL();
         tileSelection.SetCursorActive(false);
@@ -969,6 +971,8 @@ public class Board : MonoBehaviour
         else
         {
             leftTurn = !leftTurn;
+            turnResolving = false;
+            timer = maxTimer;
             tileSelection.SetCursorActive(true);
             if (leftTurn)
                 turns++;
@@ -981,6 +985,7 @@ public class Board : MonoBehaviour
 
     private IEnumerator StartBattle(ArenaPlayer activePiece, ArenaPlayer arenaPlayer)
     {
+        turnResolving = true;
         if(GameSettings.AIBattles)
         {
             leftAI              = ChessInput.LeftAI;
@@ -1190,6 +1195,7 @@ public class Board : MonoBehaviour
 
     public IEnumerator archers(int fromX, int fromY)
     {
+        turnResolving = true;
         awardXp(activePiece, magicUsedXp);
         bool left = activePiece.Left;
         activeMagic                 = ArenaPlayer.MAGIC.Move;
@@ -1572,6 +1578,14 @@ public class Board : MonoBehaviour
             {
                 pieces[pickUpX, pickUpY]    = activePiece;
                 activePiece                 = null;
+                activeMagic                 = ArenaPlayer.MAGIC.Move;
+                validPlacement.Clear();
+                tiles.ClearHL();
+                // the magic menu took the tiles' input: give it back, once
+                tileSelection.onPress       -= Tiles_onPress;
+                tileSelection.onMove        -= Tiles_onMove;
+                tileSelection.onPress       += Tiles_onPress;
+                tileSelection.onMove        += Tiles_onMove;
             }
             leftTimerText.text              = "";
             rightTimerText.text             = "";
@@ -1593,7 +1607,8 @@ public class Board : MonoBehaviour
             leftTimerText.text      = leftTurn && timer < 11.0f ? timer.ToString("00.00") : "";
             rightTimerText.text     = !leftTurn && timer < 11.0f ? timer.ToString("00.00") : "";
 
-            timer -= Time.deltaTime;
+            if (!turnResolving)
+                timer -= Time.deltaTime;
         }
     }
 
