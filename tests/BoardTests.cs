@@ -283,6 +283,7 @@ public class BoardTests
             Assert.True(4 <= game.Log.Split('\n').Count(l => Regex.IsMatch(l, @"^-?\d+> \w+ \w+ \(")));
         }
     }
+
     [Fact]
     public void TimerRunningOutPassesTheTurnOnceAndLeavesTheBoardWorking()
     {
