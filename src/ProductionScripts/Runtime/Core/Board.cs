@@ -278,10 +278,10 @@ public class Board : MonoBehaviour
         Arena.OnBattle              += Arena_OnBattle;
         Settings.OnChange           += Settings_OnChange;
 
-        playerUI[0].onMagic         += Board_onMagic;
-        playerUI[1].onMagic         += Board_onMagic;
-        playerUI[0].onMagicSelect   += Board_onMagicSelect;
-        playerUI[1].onMagicSelect   += Board_onMagicSelect;
+        playerUI[0].onMagic         += PlayerUI_onMagic;
+        playerUI[1].onMagic         += PlayerUI_onMagic;
+        playerUI[0].onMagicSelect   += PlayerUI_onMagicSelect;
+        playerUI[1].onMagicSelect   += PlayerUI_onMagicSelect;
         KillCounter.onRevive        += KillCounter_onRevive;
     }
 
@@ -367,10 +367,10 @@ public class Board : MonoBehaviour
         tileSelection.onMove        -= Tiles_onMove;
         Arena.OnBattle              -= Arena_OnBattle;
         Settings.OnChange           -= Settings_OnChange;
-        playerUI[0].onMagic         -= Board_onMagic;
-        playerUI[1].onMagic         -= Board_onMagic;
-        playerUI[0].onMagicSelect   -= Board_onMagicSelect;
-        playerUI[1].onMagicSelect   -= Board_onMagicSelect;
+        playerUI[0].onMagic         -= PlayerUI_onMagic;
+        playerUI[1].onMagic         -= PlayerUI_onMagic;
+        playerUI[0].onMagicSelect   -= PlayerUI_onMagicSelect;
+        playerUI[1].onMagicSelect   -= PlayerUI_onMagicSelect;
         KillCounter.onRevive        -= KillCounter_onRevive;
     }
 
@@ -419,11 +419,11 @@ public class Board : MonoBehaviour
                     rightDead = loser;
                 }
             }
-            rightWin = loser.King && loser.Left == false;
-            leftWin = loser.King && loser.Left;
+            leftWin = loser.King && loser.Left == false;
+            rightWin = loser.King && loser.Left;
         }
         doLayout();
-        StartCoroutine(turnOver(1.0f, rightWin, leftWin));
+        StartCoroutine(turnOver(1.0f, leftWin, rightWin));
     }
 
     IEnumerator demoOver()
@@ -983,7 +983,7 @@ public class Board : MonoBehaviour
         }
     }
 
-    private IEnumerator StartBattle(ArenaPlayer activePiece, ArenaPlayer arenaPlayer)
+    private IEnumerator StartBattle(ArenaPlayer attacker, ArenaPlayer defender)
     {
         turnResolving = true;
         if(GameSettings.AIBattles)
@@ -996,12 +996,12 @@ public class Board : MonoBehaviour
         helpText.SetText("prepare for battle", leftTurn);
         tileSelection.SetCursorActive(false);
         yield return new WaitForSeconds(0.5f);
-        arenaPlayer.Attacked();
+        defender.Attacked();
         yield return new WaitForSeconds(0.5f);
         helpText.SetText("", leftTurn);
         if (OnBattle != null)
         {
-            OnBattle(activePiece, arenaPlayer);
+            OnBattle(attacker, defender);
         }
     }
 
@@ -1037,7 +1037,7 @@ public class Board : MonoBehaviour
         }
     }
 
-    private void Board_onMagic(ArenaPlayer.MAGIC magic)
+    private void PlayerUI_onMagic(ArenaPlayer.MAGIC magic)
     {
         if(magic == ArenaPlayer.MAGIC.Move)
         {
@@ -1144,7 +1144,7 @@ public class Board : MonoBehaviour
             StartCoroutine(reactivateTiles(true));
         }
     }
-    private void Board_onMagicSelect(ArenaPlayer.MAGIC magic, int index)
+    private void PlayerUI_onMagicSelect(ArenaPlayer.MAGIC magic, int index)
     {
         tiles.ClearHL();
         if (activePiece)
@@ -1459,9 +1459,9 @@ public class Board : MonoBehaviour
             }
             score                   = Mathf.RoundToInt(3.0f * (Vector2Int.Distance(target, new Vector2Int(x, y)) - Vector2Int.Distance(target, valid[v])));
 
-            ArenaPlayer target2     = pieces[valid[v].x, valid[v].y];
-            if(target2)
-                score               += target2.AttackValue;
+            ArenaPlayer targetPiece = pieces[valid[v].x, valid[v].y];
+            if(targetPiece)
+                score               += targetPiece.AttackValue;
             if (pl.King)
                 score /= 2;
             moves.Add(new AIMove(pl, valid[v], new Vector2Int(x, y), pl.Magic.Length > 0 ? ArenaPlayer.MAGIC.Move : ArenaPlayer.MAGIC.Null, null, score));
