@@ -71,7 +71,7 @@ public class ArenaController : MonoBehaviour
         killCounter[0].onReviveSelect += onSelectLeft;
         killCounter[1].onReviveSelect += onSelectRight;
         KillCounter.onArenaSelect += KillCounter_onArenaSelect;
-        Arena.OnArenaBattleEnd += Arena_OnBattle;
+        Arena.OnArenaBattleEnd += Arena_OnArenaBattleEnd;
     }
 
     private void OnDisable()
@@ -79,7 +79,7 @@ public class ArenaController : MonoBehaviour
         killCounter[0].onReviveSelect -= onSelectLeft;
         killCounter[1].onReviveSelect -= onSelectRight;
         KillCounter.onArenaSelect -= KillCounter_onArenaSelect;
-        Arena.OnArenaBattleEnd -= Arena_OnBattle;
+        Arena.OnArenaBattleEnd -= Arena_OnArenaBattleEnd;
     }
 
 
@@ -113,7 +113,7 @@ public class ArenaController : MonoBehaviour
         playerName[pl.Left ? 0 : 1].text = "";
     }
 
-    private void Arena_OnBattle(ArenaPlayer loser)
+    private void Arena_OnArenaBattleEnd(ArenaPlayer loser)
     {
         playerUI[loser.Left ? 0 : 1].gameObject.SetActive(false);
 

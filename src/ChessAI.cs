@@ -15,7 +15,7 @@ public class ChessAI : MonoBehaviour
 
     private bool left = true;
     private ArenaPlayer arenaLeftPlayer;
-    private ArenaPlayer arenaPlayerRight;
+    private ArenaPlayer arenaRightPlayer;
 
     private void OnEnable()
     {
@@ -26,10 +26,10 @@ public class ChessAI : MonoBehaviour
         {
             tileSelection.onMove += TileSelection_onMove;
         }
-        playerUI[0].onMagicSelect += ChessAI_onMagicSelect;
-        playerUI[1].onMagicSelect += ChessAI_onMagicSelect;
-        killCounter[0].onReviveSelect += ChessAI_onReviveSelect;
-        killCounter[1].onReviveSelect += ChessAI_onReviveSelect;
+        playerUI[0].onMagicSelect += PlayerUI_onMagicSelect;
+        playerUI[1].onMagicSelect += PlayerUI_onMagicSelect;
+        killCounter[0].onReviveSelect += KillCounter_onReviveSelect;
+        killCounter[1].onReviveSelect += KillCounter_onReviveSelect;
         KillCounter.onArenaSelect += KillCounter_onArenaSelect;
         ArenaController.OnPlayerRequest += ArenaController_OnPlayerRequest;
         ChessInput.SetAxis(ChessInput.Label.LEFT_X, false, 0);
@@ -85,12 +85,12 @@ public class ChessAI : MonoBehaviour
         yield return pressButton(left);
     }
 
-    private void ChessAI_onReviveSelect(ArenaPlayer pl, int x, int y)
+    private void KillCounter_onReviveSelect(ArenaPlayer pl, int x, int y)
     {
         currentReviveTarget = pl;
     }
 
-    private void ChessAI_onMagicSelect(ArenaPlayer.MAGIC magic, int index)
+    private void PlayerUI_onMagicSelect(ArenaPlayer.MAGIC magic, int index)
     {
         currentMagic = magic;
     }
@@ -123,10 +123,10 @@ public class ChessAI : MonoBehaviour
         {
             tileSelection.onMove -= TileSelection_onMove;
         }
-        playerUI[0].onMagicSelect -= ChessAI_onMagicSelect;
-        playerUI[1].onMagicSelect -= ChessAI_onMagicSelect;
-        killCounter[0].onReviveSelect -= ChessAI_onReviveSelect;
-        killCounter[1].onReviveSelect -= ChessAI_onReviveSelect;
+        playerUI[0].onMagicSelect -= PlayerUI_onMagicSelect;
+        playerUI[1].onMagicSelect -= PlayerUI_onMagicSelect;
+        killCounter[0].onReviveSelect -= KillCounter_onReviveSelect;
+        killCounter[1].onReviveSelect -= KillCounter_onReviveSelect;
         KillCounter.onArenaSelect -= KillCounter_onArenaSelect;
         ArenaController.OnPlayerRequest -= ArenaController_OnPlayerRequest;
         ChessInput.SetAxis(ChessInput.Label.LEFT_X, false, 0);
@@ -146,11 +146,11 @@ public class ChessAI : MonoBehaviour
     private void KillCounter_onArenaSelect(ArenaPlayer pl)
     {
         if (pl.Left) arenaLeftPlayer = pl;
-        else arenaPlayerRight = pl;
-        if (arenaLeftPlayer && arenaLeftPlayer.Hp > 0 && arenaPlayerRight && arenaPlayerRight.Hp > 0)
+        else arenaRightPlayer = pl;
+        if (arenaLeftPlayer && arenaLeftPlayer.Hp > 0 && arenaRightPlayer && arenaRightPlayer.Hp > 0)
         {
-            if (ChessInput.LeftAI) StartCoroutine(doBattle(arenaLeftPlayer, arenaPlayerRight, true));
-            if (ChessInput.RightAI) StartCoroutine(doBattle(arenaPlayerRight, arenaLeftPlayer, false));
+            if (ChessInput.LeftAI) StartCoroutine(doBattle(arenaLeftPlayer, arenaRightPlayer, true));
+            if (ChessInput.RightAI) StartCoroutine(doBattle(arenaRightPlayer, arenaLeftPlayer, false));
         }
     }
 
