@@ -36,10 +36,10 @@ public class AudioToy : MonoBehaviour
     private void Update()
     {
         //intensity
-        float _i = 1 + BandVol(500, 1200) * Intensity;
-        if (camShader.Intensity < _i)
+        float intensity = 1 + BandVol(500, 1200) * Intensity;
+        if (camShader.Intensity < intensity)
         {
-            camShader.Intensity = _i;
+            camShader.Intensity = intensity;
         }
         else
         {

@@ -57,8 +57,8 @@ public class PlayerUI : MonoBehaviour
         tileSelection.ActiveController = left ? 1 : 2;
         var col = left ? PlayerColor.Player1 : PlayerColor.Player2;
         var lines = GetComponentsInChildren<LineRenderer>();
-        foreach (var t1 in lines)
-            t1.startColor = t1.endColor = col;
+        foreach (var line in lines)
+            line.startColor = line.endColor = col;
         if (!left)
             fillXp.localPosition = new Vector3(-fillXp.localPosition.x, fillXp.localPosition.y, fillXp.localPosition.z);
     }
@@ -101,8 +101,8 @@ public class PlayerUI : MonoBehaviour
             if (hitTime)
                 col = left ? PlayerColor.Player1Sprite : PlayerColor.Player2Sprite;
             var lines = GetComponentsInChildren<LineRenderer>();
-            foreach (var t in lines)
-                t.startColor = t.endColor = col;
+            foreach (var line in lines)
+                line.startColor = line.endColor = col;
             msg.color = left ? PlayerColor.Player1Sprite : PlayerColor.Player2Sprite;
         }
     }
