@@ -1507,7 +1507,7 @@ public class Board : MonoBehaviour
                     valid           = getValidTeamPieces(pl, false);
                     for (int v = 0; v < valid.Count; ++v)
                     {
-                        score       = Mathf.RoundToInt(((float)pieces[valid[v].x, valid[v].y].MaxHp - (float)pieces[valid[v].x, valid[v].y].Hp) / (float)pieces[valid[v].x, valid[v].y].MaxHp * pieces[valid[v].x, valid[v].y].HealValue);
+                        score       = Mathf.RoundToInt(((float)pieces[valid[v].x, valid[v].y].MaxHp - pieces[valid[v].x, valid[v].y].Hp) / pieces[valid[v].x, valid[v].y].MaxHp * pieces[valid[v].x, valid[v].y].HealValue);
                         moves.Add(new AIMove(pl, new Vector2Int(valid[v].x, valid[v].y), new Vector2Int(x, y), ArenaPlayer.MAGIC.Heal, null, score));
                     }
                     break;

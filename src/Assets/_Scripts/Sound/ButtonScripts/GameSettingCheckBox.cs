@@ -63,9 +63,7 @@ public class GameSettingCheckBox : MonoBehaviour, ButtonPressable
             label.color = (p2Color ? PlayerColor.Player2Sprite : PlayerColor.Player1Sprite);
             for (int i = 0; i < lines.Length; i++)
             {
-                LineRenderer lr = lines[i];
-                Color c = (p2Color ? PlayerColor.Player2 : PlayerColor.Player1);
-                lr.startColor = lr.endColor = c;
+                lines[i].startColor = lines[i].endColor = (p2Color ? PlayerColor.Player2 : PlayerColor.Player1);
             }
         }
     }
