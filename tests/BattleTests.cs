@@ -2,7 +2,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// Jobs 8 (battle), 9 (magic) and 10 (end of turn) of the chess board, played with the keys and pads.
+// Battles, magic and the end of turn on the chess board, played with the keys and pads.
 // Board (x, y): x 0 is the left side's back rank, y the row from the top; the cursor starts a turn on the king.
 public class BattleTests
 {

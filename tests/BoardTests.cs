@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-// Jobs 7 (chess board) and 11 (chess AI). Board (x, y): x 0 the left side's back rank, y the row from the top.
+// The chess board and the chess AI. Board (x, y): x 0 the left side's back rank, y the row from the top.
 public class BoardTests
 {
     // A chess game started from the main menu: players "" for 2, "S" for 1 (right AI), "S S" for 0.

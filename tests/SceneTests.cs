@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-// Jobs 12 (in game), 13 (arena mode), 14 (manual prompt), 15 (effects) and 16 (sound), through the scenes.
+// The game paused, arena mode, the manual prompt, the effects and the sound, through the scenes.
 public class SceneTests
 {
     // Runs frames until the condition holds or the game time is up.
