@@ -269,6 +269,7 @@ public class ChessAI : MonoBehaviour
         Vector2 newAim = Vector2.zero;
         int strat = Random.Range(0, 3);
         float t = 0;
+        float startTime = Time.time;
         float nextStratTime = Random.Range(0.5f, 2.5f);
         while (playerPiece && playerPiece.Hp > 0 && aiPiece && aiPiece.Hp > 0)
         {
@@ -304,7 +305,7 @@ public class ChessAI : MonoBehaviour
                 strat = (strat + 1) % 3;
                 nextStratTime = t + Random.Range(0.5f, 2.5f);
             }
-            t += Time.deltaTime;
+            t = Time.time - startTime;
         }
         ChessInput.SetAxis(ChessInput.Label.LEFT_X, id, 0);
         ChessInput.SetAxis(ChessInput.Label.LEFT_Y, id, 0);

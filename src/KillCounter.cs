@@ -190,6 +190,7 @@ public class KillCounter : MonoBehaviour
         if (!arenaMode || pieces[x, y] != null)
         {
             tileSelection.onPress -= Tiles_onPress;
+            tileSelection.onMove -= TileSelection_onMove;
             tileSelection.SetCursorActive(false);
             StartCoroutine(selectionMade(x, y, 0.1f));
         }
@@ -209,7 +210,7 @@ public class KillCounter : MonoBehaviour
 
         if (onRevive != null) onRevive(pieces[pieceX, pieceY]);
         if (arenaMode && onArenaSelect != null) onArenaSelect(pieces[pieceX, pieceY]);
-        kills--;
+        if (pieces[pieceX, pieceY] != null) kills--;
         pieces[pieceX, pieceY] = null;
         drawer.gameObject.SetActive(kills > 0);
     }

@@ -19,6 +19,7 @@ namespace UnityEngine
 
         public static float timeScale = 1f;
         public static float deltaTime { get; private set; }
+        public static float time { get { return (float)timeD; } }
         public static float timeSinceLevelLoad { get { return (float)sinceLoad; } internal set { sinceLoad = value; } }
         public static int frameCount { get; private set; }
 

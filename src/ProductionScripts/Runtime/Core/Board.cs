@@ -1438,6 +1438,8 @@ public class Board : MonoBehaviour
             }
         }
         moves.Sort();
+        if (moves.Count == 0)
+            yield break;
         AIMove m        = moves[Random.Range(0, Mathf.Max(10 - turns, 2)) % moves.Count];
         print(m);
         callback(m.move, m.from, m.magic, m.reviveTarget);
@@ -1504,7 +1506,7 @@ public class Board : MonoBehaviour
                     break;
                 case ArenaPlayer.MAGIC.Heal:
                     score           = 0;
-                    valid           = getValidTeamPieces(pl, false);
+                    valid           = getValidTeamPieces(pl, false, false);
                     for (int v = 0; v < valid.Count; ++v)
                     {
                         score       = Mathf.RoundToInt(((float)pieces[valid[v].x, valid[v].y].MaxHp - pieces[valid[v].x, valid[v].y].Hp) / pieces[valid[v].x, valid[v].y].MaxHp * pieces[valid[v].x, valid[v].y].HealValue);
@@ -1548,7 +1550,7 @@ public class Board : MonoBehaviour
                     }
                     break;
                 case ArenaPlayer.MAGIC.Bless:
-                    valid           = getValidTeamPieces(pl, false);
+                    valid           = getValidTeamPieces(pl, false, false);
                     for (int v = 0; v < valid.Count; ++v)
                     {
                         if (!pieces[valid[v].x, valid[v].y].Cursed)
