@@ -39,10 +39,13 @@ public class CameraShader : MonoBehaviour
     private void OnDisable()
     {
         GameSettings.onChanged -= setMaterial;
+        Destroy(material);
     }
 
     private void setMaterial()
     {
+        if (material)
+            Destroy(material);
         if (GameSettings.Paper)
         {
             material = new Material(shaderAlt);

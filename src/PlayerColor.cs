@@ -35,5 +35,5 @@ public class PlayerColor
 
     public static Color Player2Projectile => Color.HSVToRGB(rightHue, GameSettings.Paper ? 0 : 0.7f, 0.9f);
 
-    public static Color Player2Sprite => Color.HSVToRGB(rightHue, GameSettings.Paper ? 0.5f : 0.5f, 1);
+    public static Color Player2Sprite => Color.HSVToRGB(rightHue, GameSettings.Paper ? 0 : 0.5f, 1);
 }

@@ -31,13 +31,18 @@ public class ScreenDistortionEffect : MonoBehaviour
             startAmp = amplitude * 10000;
             amplitude = startAmp;
             float t = 0;
-            while(startAmp > targetAmp)
+            while(t < 1)
             {
                 t += Time.deltaTime * 2f;
                 this.amplitude = Mathf.Lerp(startAmp, targetAmp, t);
                 yield return null;
             }
         }
+    }
+
+    private void OnDestroy()
+    {
+        Destroy(material);
     }
 
     void OnRenderImage(RenderTexture source, RenderTexture destination)

@@ -112,6 +112,7 @@ public class GameSettings //this class controls a save data files
     {
 		if ( loaded )
 			return;
+		loaded = true;
 
         ChessInputMapping.LoadDefault();
 
@@ -165,8 +166,6 @@ public class GameSettings //this class controls a save data files
                 ChessInputMapping.Map( ChessInput.Label.BUTTON_0, save.Map_BUTTON_0_R, false );
             if (save.Map_BUTTON_1_R != null && save.Map_BUTTON_1_R.Length > 0)
                 ChessInputMapping.Map( ChessInput.Label.BUTTON_1, save.Map_BUTTON_1_R, false );
-
-			loaded = true;
 
             if (onChanged != null)
                 onChanged();
